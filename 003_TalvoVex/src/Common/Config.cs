@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Crestron.SimplSharp;
+using Crestron.SimplSharp.CrestronIO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Zenvatix.SimplSharpPro.CrestronHomeBridge.Configuration;
+using Zenvatix.SimplSharpPro.CrestronHomeBridge;
+
+namespace seldaLor
+{
+    internal static class ConfigLoader
+    {
+        public static BridgeConfig LoadBridgeConfig(string path, ILogger logger)
+        {
+            // First check the config file exists
+            if (!File.Exists(path))
+            {
+                logger.Log(LogSeverity.Error, "Config file not found.");
+                return null;
+            }
+
+            // Next read the config file
+            try
+            {
+                string json = File.ReadToEnd(path, Encoding.UTF8);
+                var content = json;
+                BridgeConfig config;
+
+                config = JsonConvert.DeserializeObject<BridgeConfig>(content, new JsonSerializerSettings { Converters = new List<JsonConverter> { new StringEnumConverter() } });
+
+                if (config == null)
+                {
+                    logger.Log(LogSeverity.Error, "Config Error: The config file deserialisation failed.");
+                    return null;
+                }
+
+                return config;
+
+            }
+            catch (Exception e)
+            {
+                logger.Log(LogSeverity.Error, "Config file is malformed: " + e.Message);
+            }
+            return null;
+        }
+    }
+}

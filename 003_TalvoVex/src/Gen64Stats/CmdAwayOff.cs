@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using Crestron.SimplSharp;
+
+namespace seldaLor
+{
+    //{"AWAY_OFF": ["string ..."]}
+    internal sealed class AwayOffCommand : CommandBase 
+    {
+        public string payload;
+        public AwayOffCommand() { }
+        public override string GetJsonPayload() { return "{\"AWAY_OFF\": " + JsonConvert.SerializeObject(zoneNames) + "}"; }
+        public override void SetJsonPayload(string data) { payload = this.ParseJsonValue(data); }
+        public override string ToString() { return "CmdAwayOff"; }
+    }
+}

@@ -1,0 +1,40 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace seldaLor
+{
+    sealed class SetComfortCommand : CommandBase
+    {
+        public string ComfortLevels;
+        private string _ComfortLevels;
+
+        public SetComfortCommand()
+        {
+        }
+
+        public string GetComfortLevels()
+        {
+            return _ComfortLevels;
+        }
+
+        public new void ParseJsonValue(string value)
+        {
+            _ComfortLevels = value;
+        }
+
+        public override string GetJsonPayload()
+        {
+            return "{\"SET_COMFORT_LEVELS\": [" + JsonConvert.SerializeObject(GetComfortLevels()) + "," + JsonConvert.SerializeObject(zoneNames) + "]}";
+        }
+
+        public override void SetJsonPayload(string rxResult)
+        {
+            ComfortLevels = base.ParseJsonValue(rxResult);
+        }
+
+        public override string ToString()
+        {
+            return "CmdSetComfort";
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace seldaLor
+{
+    sealed class TempLogCommand : CommandBase
+    {
+        public string Error;
+
+        public TempLogCommand()
+        {
+        }
+
+        public override string GetJsonPayload()
+        {
+            return "{\"TEMP_LOG\": " + JsonConvert.SerializeObject(zoneNames) + "}";
+        }
+
+        public override void SetJsonPayload(string rxResult)
+        {
+        }
+
+        public override string ToString()
+        {
+            return "CmdTempLog";
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace seldaLor
+{
+    sealed class UnlockCommand : CommandBase
+    {
+        public string Result;
+
+        public UnlockCommand()
+        {
+        }
+
+        public override string GetJsonPayload()
+        {
+            return "{\"UNLOCK\": " + JsonConvert.SerializeObject(zoneNames) + "}";
+        }
+
+        public override void SetJsonPayload(string rxResult)
+        {
+            Result = ParseJsonValue(rxResult);
+        }
+
+        public override string ToString()
+        {
+            return "CmdUnlock";
+        }
+    }
+}

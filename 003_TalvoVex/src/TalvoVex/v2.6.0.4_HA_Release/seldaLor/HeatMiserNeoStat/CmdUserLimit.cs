@@ -1,0 +1,40 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace seldaLor
+{
+    sealed class UserLimitCommand : CommandBase
+    {
+        public string UserLimit;
+        private int m_TempLimit;
+
+        public UserLimitCommand()
+        {
+        }
+
+        public int GetUserLimit()
+        {
+            return m_TempLimit;
+        }
+
+        public void SetUserLimit(int value)
+        {
+            m_TempLimit = value;
+        }
+
+        public override string GetJsonPayload()
+        {
+            return "{\"USER_LIMIT\": [" + GetUserLimit() + "," + JsonConvert.SerializeObject(zoneNames) + "]}";
+        }
+
+        public override void SetJsonPayload(string rxResult)
+        {
+            UserLimit = ParseJsonValue(rxResult);
+        }
+
+        public override string ToString()
+        {
+            return "CmdUserLimit";
+        }
+    }
+}
