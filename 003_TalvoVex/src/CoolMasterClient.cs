@@ -75,7 +75,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.CoolMaster
                     parent.Log(LogSeverity.Warning, "Unable to connect to CoolMasterNet on {0}", cmIPAddress);
                     return;
                 }
-                parent.Log(LogSeverity.Info, "Connected to CoolMasterNet on {0}", cmIPAddress);
+                parent.Log(LogSeverity.Notice, "Connected to CoolMasterNet on {0}", cmIPAddress);
                 bufferSize = 0;
                 client.ReceiveDataAsync(DataReceiveCallback);
             }

@@ -1,6 +1,5 @@
 using System;
 using Crestron.SimplSharp;
-using Crestron.SimplSharpPro.GeneralIO;
 using seldaLor;
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.Configuration;
 

@@ -1,5 +1,4 @@
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.CoolMaster;
-using Crestron.SimplSharpPro.GeneralIO;
 
 namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {

@@ -1,5 +1,5 @@
 using Crestron.SimplSharp;
-using Crestron.SimplSharpPro.ComPort;
+using static Crestron.SimplSharpPro.ComPort;
 
 namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {

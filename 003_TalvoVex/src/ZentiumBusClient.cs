@@ -153,7 +153,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
                     _updateTimer = new CTimer(ProcessPacket, Timeout.Infinite);
                 }
 
-                log.Log(LogSeverity.None, "COM port '{0}' registered for Zentium @ '{1}' Baud", ComPortNum, Baud);
+                log.Log(LogSeverity.Notice, "COM port '{0}' registered for Zentium @ '{1}' Baud", ComPortNum, Baud);
             }
             catch (Exception e)
             {

@@ -550,7 +550,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                 CrestronConsole.PrintLine("Heatmiser Hub: {0}", hub.GetController().GetHubName());
                 foreach (Thermostat2 room in hub.GetZones().Values)
                 {
-                    ZoneController bs = bridgeStats.Find(c => c.IsStatPresent(ZoneController.StatKind.Heatmiser) && c.GetHeatingZoneName() == room.ZoneName);
+                    ZoneController bs = bridgeStats.Find(c => c.IsStatPresent(ZoneController.StatKind.Heating) && c.GetHeatingZoneName() == room.ZoneName);
                     CrestronConsole.PrintLine("  {0,-32}|{1,10}|{2,10}|{3,10}", room.ZoneName, room.IsRegistered() ? "Paired" : "Unknown", room.GetOfflineFlag() == 0 ? "Online" : "Offline", bs != null ? bs.GetHeatingZoneId().ToString() : "No BACnet");
                 }
             }
