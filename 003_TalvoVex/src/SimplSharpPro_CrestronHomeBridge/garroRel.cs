@@ -211,14 +211,14 @@ namespace seldaLor
             {
                 if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off)
                 {
-                    return (uint)heatingStat.CurrentTemp * 10;
+                    return (uint)(heatingStat.CurrentTemp * 10);
                 }
             }
             if (coolingStat != null)
             {
                 if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off)
                 {
-                    return (uint)coolingStat.CurrentTemp * 10;
+                    return (uint)(coolingStat.CurrentTemp * 10);
                 }
             }
             return 0;
