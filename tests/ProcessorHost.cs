@@ -75,12 +75,18 @@ namespace Tests
         /// <summary>Polls the BACnet list until the object holds the value.</summary>
         public void WaitForValue(uint instance, uint value, int seconds = 30)
         {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
             Tuple<string, uint> obj;
-            while (!Objects().TryGetValue(instance, out obj) || obj.Item2 != value)
+            Until(() => Objects().TryGetValue(instance, out obj) && obj.Item2 == value, seconds, "object " + instance + " = " + value + "\n" + Output);
+        }
+
+        /// <summary>Waits until the condition holds.</summary>
+        public static void Until(Func<bool> condition, int seconds = 30, string what = "condition")
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
             {
                 if (DateTime.Now > end)
-                    throw new TimeoutException(string.Format("Object {0} never became {1}:\n{2}", instance, value, Output));
+                    throw new TimeoutException("Timed out waiting for " + what);
                 Thread.Sleep(250);
             }
         }
