@@ -2,7 +2,6 @@ using Crestron.SimplSharp;
 using Crestron.SimplSharp.Reflection;
 using PepperDash.Core;
 using PepperDash.Essentials.Core;
-using PepperDash.Essentials.Core.Config;
 
 namespace PepperDash.Essentials.Devices.Common.VideoCodec
 {
