@@ -76,6 +76,27 @@ namespace Tests
         }
 
         [Fact]
+        public void SshDevicesAnswerAfterLoginAndAWrongPasswordFailsEveryStep()
+        {
+            int sshPort;
+            using (var probe = new Panel("127.0.0.1", 0))
+                sshPort = probe.Port;
+            using (var panel = new PanelSsh("127.0.0.1", 0, sshPort, "admin", "s3cret"))
+            {
+                Func<string, string, string> device = (key, password) => @"{ ""key"": """ + key + @""", ""control"": { ""method"": ""ssh"", ""endOfLineString"": ""\r\n"",
+                    ""deviceReadyResponsePattern"": ""TSW-1070>"", ""tcpSshProperties"": { ""address"": ""127.0.0.1"", ""port"": " + sshPort + @",
+                    ""username"": ""admin"", ""password"": """ + password + @""" } }, " + PanelSteps + " }";
+                var result = Run(@"{ ""devices"": [ " + device("ssh", "s3cret") + ", " + device("intruder", "guess") + " ] }");
+
+                var steps = Steps(result, "ssh");
+                Assert.Equal("3.002.1061.001", (string)steps["fw"]["value"]);
+                Assert.Equal("Lobby Panel.vtz-2026-11-30 09:12", (string)steps["project"]["value"]);
+                var failed = Steps(result, "intruder");
+                Assert.All(new[] { "fw", "project", "cycle" }, k => Assert.Equal("Connection failure", (string)failed[k]["error"]));
+            }
+        }
+
+        [Fact]
         public void StepParametersDeserialiseIntoTheAskedType()
         {
             var step = JsonConvert.DeserializeObject<PortalScriptStep>(@"{ ""command"": ""x"", ""parameters"": { ""user_file"": ""/user/a.json"", ""slot"": 2, ""program_file"": ""app.cpz"", ""CommandString"": ""ver"" } }");

@@ -21,15 +21,24 @@ namespace Devices
             int b;
             while ((b = stream.ReadByte()) >= 0)
             {
-                if (b != '\r' && b != '\n')
-                {
-                    line.Append((char)b);
-                    continue;
-                }
-                Log(line.ToString());
-                Write(stream, Answer(line.ToString().Trim()) + "\r\n" + Prompt);
-                line.Clear();
+                string reply = Feed(line, (char)b);
+                if (reply != null)
+                    Write(stream, reply);
             }
+        }
+
+        /// <summary>Adds a typed character to the line; at its end, the answer and the prompt.</summary>
+        protected string Feed(StringBuilder line, char c)
+        {
+            if (c != '\r' && c != '\n')
+            {
+                line.Append(c);
+                return null;
+            }
+            Log(line.ToString());
+            string command = line.ToString().Trim();
+            line.Clear();
+            return Answer(command) + "\r\n" + Prompt;
         }
 
         /// <summary>The console's answer to one command line.</summary>
@@ -44,7 +53,7 @@ namespace Devices
             }
         }
 
-        static void Write(Stream stream, string text)
+        protected static void Write(Stream stream, string text)
         {
             byte[] bytes = Encoding.ASCII.GetBytes(text);
             stream.Write(bytes, 0, bytes.Length);

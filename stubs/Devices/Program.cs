@@ -2,7 +2,7 @@
 //   neohub <address> <zone>=<temperature>/<set point> ...
 //   coolmaster <address> <port> <uid>=<on|off>/<mode>/<set point>/<temperature>/<fan> ...
 //   zentium <address> <port> <slave>=<op mode>/<set point x10>/<temperature x10> ...
-//   panel <address> <port>
+//   panel <address> <port> [<ssh port> <username> <password>]
 using System;
 using System.Globalization;
 using System.Linq;
@@ -15,7 +15,7 @@ if (args.Length < 2)
     return 1;
 }
 
-var settings = args.Skip(args[0] == "neohub" ? 2 : 3).Select(a => a.Split('=')).Select(kv => new { Key = kv[0], Values = kv[1].Split('/') });
+var settings = args.Skip(args[0] == "neohub" ? 2 : 3).Where(a => a.Contains('=')).Select(a => a.Split('=')).Select(kv => new { Key = kv[0], Values = kv[1].Split('/') });
 Func<string, double> number = s => double.Parse(s, CultureInfo.InvariantCulture);
 IDisposable device;
 
@@ -40,7 +40,7 @@ switch (args[0])
         device = bus;
         break;
     case "panel":
-        device = new Panel(args[1], int.Parse(args[2]));
+        device = args.Length < 6 ? new Panel(args[1], int.Parse(args[2])) : new PanelSsh(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4], args[5]);
         break;
     default:
         Console.WriteLine("Unknown device '{0}'", args[0]);

@@ -53,7 +53,7 @@ namespace Devices
             catch (Exception) { }
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             listener.Stop();
         }
