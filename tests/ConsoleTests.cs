@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Devices;
 using Xunit;
 
@@ -88,7 +87,6 @@ namespace Tests
             program.InitializeSystem();
             var device = program.ControllerBACnetDevice.HostDevice;
             ProcessorHost.Until(() => device.Objects().Count == 6);
-            Thread.Sleep(500);
 
             program.OnTrialExpired(null);
             Assert.Empty(device.Objects());
