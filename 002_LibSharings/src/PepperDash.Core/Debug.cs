@@ -12,7 +12,7 @@ namespace PepperDash.Core
         /// </summary>
         public static void Console(uint level, string format, params object[] items)
         {
-            CrestronConsole.PrintLine("[{0}] {1}", level, items.Length > 0 ? string.Format(format, items) : format);
+            CrestronConsole.PrintLine("[" + level + "] " + format, items);
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace PepperDash.Core
         /// </summary>
         public static void ConsoleWithLog(uint level, string format, params object[] items)
         {
-            ErrorLog.Notice("[{0}] {1}", level, items.Length > 0 ? string.Format(format, items) : format);
+            ErrorLog.Notice("[" + level + "] " + format, items);
         }
     }
 }
