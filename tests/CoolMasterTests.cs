@@ -20,11 +20,11 @@ namespace Tests
         {
             using (var gateway = new CoolMasterNet("127.0.0.1", 0))
             {
-                gateway.Units["L1.100"] = new CoolMasterNet.Unit { On = true, Mode = "Cool", SetPoint = 24, Temperature = 26, Fan = "Low" };
+                gateway.Units["L1.100"] = new CoolMasterNet.Unit { On = true, Mode = "Cool", SetPoint = 24, Temperature = 26.5, Fan = "Low" };
                 gateway.Units["L1.101"] = new CoolMasterNet.Unit { On = false, Mode = "Heat", SetPoint = 20, Temperature = 23, Fan = "High" };
                 using (var host = new ProcessorHost(Config(gateway.Port)))
                 {
-                    host.WaitForValue(1101, 260, 40);
+                    host.WaitForValue(1101, 265, 40);
                     var objects = host.Objects();
                     Assert.Equal(new uint[] { 24, 2, 2, 1 }, new uint[] { 1102, 1103, 1104, 1106 }.Select(i => objects[i].Item2));
                     Assert.Equal(230u, objects[1201].Item2);

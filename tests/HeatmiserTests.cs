@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Devices;
 using Xunit;
@@ -51,10 +53,9 @@ namespace Tests
                     host.WaitForValue(1104, 0);
 
                     host.Run("BACWRITE 1103 1");
-                    ProcessorHost.Until(() => hub.Received.Any(c => c.Contains("HEAT")));
-                    var sent = hub.Received.Skip(hub.Received.FindIndex(c => c.Contains("FROST_ON")) + 1).Select(c => c.Split('"')[1]).ToList();
-                    Assert.Contains("FROST_OFF", sent);
-                    Assert.Contains("HEAT", sent);
+                    Func<List<string>> sent = () => hub.Received.Skip(hub.Received.FindIndex(c => c.Contains("FROST_ON")) + 1).Select(c => c.Split('"')[1]).ToList();
+                    ProcessorHost.Until(() => sent().Contains("FROST_OFF") && sent().Contains("HEAT"), 30, "FROST_OFF and HEAT, in any order");
+                    ProcessorHost.Until(() => !hub.Zones["Hall"].Standby);
                     Assert.False(hub.Zones["Hall"].Standby);
                 }
             }

@@ -9,8 +9,10 @@ var script = JsonConvert.DeserializeObject<PortalScript>(File.ReadAllText(args.L
 var result = new PortalScriptResult(script);
 var done = new ManualResetEvent(false);
 
+result.StartRunTime = DateTime.Now;
 result.Run(() =>
 {
+    result.EndRunTime = DateTime.Now;
     Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented));
     done.Set();
 });

@@ -60,7 +60,7 @@ namespace Devices
                 if (args[0] == "ls2")
                 {
                     var units = Units.Where(u => args.Length == 1 || u.Key.Equals(args[1], StringComparison.OrdinalIgnoreCase));
-                    return string.Concat(units.Select(u => string.Format(CultureInfo.InvariantCulture, "{0} {1,-3} {2:0}C {3:0}C {4,-4} {5,-4} OK   - {6}\r\n",
+                    return string.Concat(units.Select(u => string.Format(CultureInfo.InvariantCulture, "{0} {1,-3} {2:0.0}C {3:0.0}C {4,-4} {5,-4} OK   - {6}\r\n",
                         u.Key, u.Value.On ? "ON" : "OFF", u.Value.SetPoint, u.Value.Temperature, u.Value.Fan, u.Value.Mode, u.Value.Demand ? 1 : 0))) + "OK";
                 }
                 Unit unit;
