@@ -66,16 +66,25 @@ namespace Tests
                     host.WaitForValue(1104, 1);
                     host.WaitForValue(1204, 2);
                     host.WaitForValue(1206, 3);
+                    host.WaitForValue(1106, 4);
                     var objects = host.Objects();
                     Assert.Equal(new uint[] { 180, 19, 1, 1 }, new uint[] { 1101, 1102, 1103, 1104 }.Select(i => objects[i].Item2));
                     Assert.Equal(new uint[] { 200, 18, 2 }, new uint[] { 1201, 1202, 1203 }.Select(i => objects[i].Item2));
 
                     host.Run("BACWRITE 1102 21");
                     ProcessorHost.Until(() => bus.Thermostats[1].SetPoint == 210);
+                    bus.Thermostats[1].SetPoint = 225;
+                    host.WaitForValue(1102, 22);
                     host.Run("BACWRITE 1203 0");
                     ProcessorHost.Until(() => bus.Thermostats[2].OpMode == 2);
                     host.WaitForValue(1203, 0);
                     Assert.Equal(3, bus.Thermostats[1].OpMode);
+
+                    host.Run("BACWRITE 1203 2");
+                    ProcessorHost.Until(() => bus.Thermostats[2].OpMode == 4);
+                    int turnedOn = bus.Received.Count;
+                    ProcessorHost.Until(() => bus.Received.Skip(turnedOn).Any(f => f.StartsWith("02-03-00-09-00-01")));
+                    Assert.Equal(4, bus.Thermostats[2].OpMode);
                 }
             }
         }

@@ -410,7 +410,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
                                     if ((Debug & DebugLevel.Bus) != 0)
                                         CrestronConsole.PrintLine("Zentium SetPoint: Data[{0},{1}] => {2:0.00}", data[0], data[1], rawSetPoint / 10.0);
 
-                                    if (rawSetPoint < 200)
+                                    if (rawSetPoint < 2000)
                                         HandleBusResponse(fromId, new ZentiumUpdateInfo { SetPoint = rawSetPoint / 10.0 });
                                 }
                                 catch (Exception ex)

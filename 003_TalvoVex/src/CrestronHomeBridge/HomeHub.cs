@@ -81,6 +81,8 @@ namespace seldaLor {
             if (sendResult != SocketErrorCodes.SOCKET_OK) {
                 status = request.Command.ToString() + ": Socket Send Error " + sendResult;
                 DebugPrint(status, new object[0]);
+                request.Client.DisconnectFromServer();
+                request.Client.Dispose();
                 return;
             }
             request.TimeoutTimer = new CTimer(OnTimeout, request, 2000L);

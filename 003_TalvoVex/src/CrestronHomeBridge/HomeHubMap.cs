@@ -16,6 +16,7 @@ namespace seldaLor {
                 if (registeredHub != null) {
                     if (registeredHub.GetController() == null) {
                         registeredHub.SetController(controller);
+                        GetOrCreatePendingHub(hubName).SetController(controller);
                         return true;
                     }
                     return false;
@@ -319,12 +320,10 @@ namespace seldaLor {
             int index = 0;
             StatListCallback callback = GetStatListCallback();
             if (callback != null) {
-                HubController controller;
                 string text;
                 foreach (var hub in HubRegistry.RegisteredHubs) {
-                    controller = hub.Value.GetController();
                     foreach (var zone in hub.Value.GetZones()) {
-                        text = string.Format("Hub: {0}, Stat: {1}", controller.GetHubName(), zone.Key);
+                        text = string.Format("Hub: {0}, Stat: {1}", hub.Key, zone.Key);
                         callback((ushort)index++, new SimplSharpString(text));
                     }
                 }
@@ -357,7 +356,7 @@ namespace seldaLor {
 
         public void StartPolling() {
             if (GetPollSeconds() > 0) {
-                pollInterval = GetPollSeconds() * 10;
+                pollInterval = GetPollSeconds() * 1000;
             } else {
                 pollInterval = 10000;
             }

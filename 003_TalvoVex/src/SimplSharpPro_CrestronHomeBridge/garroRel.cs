@@ -688,7 +688,7 @@ namespace seldaLor
         {
             if (args.EventId == 4 && coolingStat != null && currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
             {
-                coolingStat.SetFanSpeed(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.CHToFanSpeed(CoolFanSpeedObject.PresentValue.Value));
+                coolingStat.SetFanSpeed(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.CHToFanSpeed(CoolFanSpeedObject.PresentValue.ValueFeedback));
             }
         }
 

@@ -257,6 +257,8 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
 
         public void Off()
         {
+            if (OpMode == ZentiumBusClient.ZentiumOpMode.Off || OpMode == ZentiumBusClient.ZentiumOpMode.AwayFrost)
+                return;
             SetOpModeOnOff(OpMode);
             _host.SetOpMode(_id, ZentiumBusClient.ZentiumOpMode.AwayFrost);
         }
@@ -367,6 +369,8 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
         {
             if (mode == ZentiumBusClient.ZentiumFanMode.Off)
                 return GenericState.FanSpeed.Off;
+            if (mode == ZentiumBusClient.ZentiumFanMode.Auto)
+                return GenericState.FanSpeed.Auto;
 
             switch (speed)
             {
