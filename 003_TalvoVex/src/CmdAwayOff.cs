@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Crestron.SimplSharp;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     //{"AWAY_OFF": ["string ..."]}
     internal sealed class AwayOffCommand : CommandBase 

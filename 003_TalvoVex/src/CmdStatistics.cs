@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     sealed class StatisticsCommand : CommandBase
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     internal abstract class CommandBase
     {

@@ -6,9 +6,8 @@ using Crestron.SimplSharp.CrestronIO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.Configuration;
-using Zenvatix.SimplSharpPro.CrestronHomeBridge;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     internal static class ConfigLoader
     {

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using seldaLor;
 
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.Configuration;
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.CoolMaster;
@@ -276,8 +275,8 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                             if (stat.index > 0)
                             {
                                 // Start a logical room thermostat
-                                Thermostat2 hmZoneStat = new Thermostat2();
-                                hmZoneStat.SetStatName(hub.ipAddress);
+                                HeatmiserNeoStat hmZoneStat = new HeatmiserNeoStat();
+                                hmZoneStat.SetHubName(hub.ipAddress);
                                 hmZoneStat.ZoneName = stat.name;
                                 hmZoneStat.RegisterStat();
 
@@ -490,7 +489,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             return true;
         }
 
-        private bool LinkStatToBACnet(HeatmiserStat stat, Thermostat2 device)
+        private bool LinkStatToBACnet(HeatmiserStat stat, HeatmiserNeoStat device)
         {
             eBACnetUnitType temp = eBACnetUnitType.DegreesCelsius;
             if (!string.IsNullOrEmpty(stat.scale))
@@ -548,7 +547,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             foreach (RegisteredHub hub in HubRegistry.RegisteredHubs.Values)
             {
                 CrestronConsole.PrintLine("Heatmiser Hub: {0}", hub.GetController().GetHubName());
-                foreach (Thermostat2 room in hub.GetZones().Values)
+                foreach (HeatmiserNeoStat room in hub.GetZones().Values)
                 {
                     ZoneController bs = bridgeStats.Find(c => c.IsStatPresent(ZoneController.StatKind.Heating) && c.GetHeatingZoneName() == room.ZoneName);
                     CrestronConsole.PrintLine("  {0,-32}|{1,10}|{2,10}|{3,10}", room.ZoneName, room.IsRegistered() ? "Paired" : "Unknown", room.GetOfflineFlag() == 0 ? "Online" : "Offline", bs != null ? bs.GetHeatingZoneId().ToString() : "No BACnet");

@@ -2,7 +2,7 @@ using System;
 using Crestron.SimplSharp;
 using Newtonsoft.Json.Linq;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
    internal sealed class FirmwareCommand : CommandBase
 

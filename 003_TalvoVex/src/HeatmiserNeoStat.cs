@@ -1,15 +1,14 @@
 using System;
 using System.Runtime.CompilerServices;
 using Crestron.SimplSharp;
-using Zenvatix.SimplSharpPro.CrestronHomeBridge;
 
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     //********************************************************************************
     // Class Definition
     //********************************************************************************
-    internal sealed class Thermostat2 : IHeatingThermostat, IThermostat
+    internal sealed class HeatmiserNeoStat : IHeatingThermostat, IThermostat
     {
         //* Attribute:*************************************************************************
         private DebugLevel _debug;
@@ -59,11 +58,11 @@ namespace seldaLor
 
         //* Helpers:*****************************************************************************
         public string StatCode { get { return "hm"; } } 
-        public DebugLevel Debug { get { return _debug; } set { HubRegistry.FindHub(this.GetStatName()).SetDebugLevel(value); _debug = value; } }
+        public DebugLevel Debug { get { return _debug; } set { HubRegistry.FindHub(this.GetHubName()).SetDebugLevel(value); _debug = value; } }
 
-        private string _StationId = null;
-        public string GetStatName() { return this._StationId;  }
-        public void SetStatName(string data) { this._StationId = data; }
+        private string _HubName = null;
+        public string GetHubName() { return this._HubName;  }
+        public void SetHubName(string data) { this._HubName = data; }
 
         private string _ZoneName = null;
         public string ZoneName { get { return this._ZoneName; } set { this._ZoneName = value; } }
@@ -78,7 +77,7 @@ namespace seldaLor
         //*Register Zone*****************************************************************************
         public void RegisterStat()
         {
-            if (!string.IsNullOrEmpty(this.GetStatName()) && HubRegistry.StoreZone(this.GetStatName(), this) == true)
+            if (!string.IsNullOrEmpty(this.GetHubName()) && HubRegistry.StoreZone(this.GetHubName(), this) == true)
             {
                 RaiseFeedback("REGISTERED");
             }
@@ -243,7 +242,7 @@ namespace seldaLor
         //Verifies if zone is Registered
         private HubConnection GetHubConnection()
         {
-            HubController hub = HubRegistry.FindHub(this.GetStatName());
+            HubController hub = HubRegistry.FindHub(this.GetHubName());
             if (hub != null) { return hub.Connection; }
             return null;
         }
@@ -251,7 +250,7 @@ namespace seldaLor
 		private bool ZoneRegistered(){
 			if( this.ZoneName != null )
 			{
-				if( HubRegistry.FindZone( this.GetStatName(), this.ZoneName ) != null ) {return true;}
+				if( HubRegistry.FindZone( this.GetHubName(), this.ZoneName ) != null ) {return true;}
 				else{ return false;	}
 			}
 			else{ return false;}
@@ -287,19 +286,19 @@ namespace seldaLor
         public void BoostOff(ushort time, ushort temp) { SetLastMessage("BoostOff: DEPRECATED USE HOLD"); }
         public void BoostOn(ushort time, ushort temp) { SetLastMessage("BoostOn: DEPRECATED USE HOLD"); }
 
-		public void SetHoldOff()
+		public void SetCool()
 		{
 			CoolCommand c = new CoolCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetFrostOn(ushort statvalue)
+		public void SetCoolDefault(ushort statvalue)
 		{
 			CoolDefaultCommand c = new CoolDefaultCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetOutputDelayCommand(ushort statvalue)
+		public void SetCoolTemp(ushort statvalue)
 		{
 			CoolSetTempCommand c = new CoolSetTempCommand(); c.SetTemperature(statvalue / 10); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
@@ -321,7 +320,7 @@ namespace seldaLor
 			FrostOnCommand c = new FrostOnCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SetFrostFlag(1); this.SendCmd(c);
 		}
-		public void SetHoldTempCommand(ushort statvalue)
+		public void SetFrostTemp(ushort statvalue)
 		{
 			FrostSetTempCommand c = new FrostSetTempCommand(); c.SetFrostTemp(statvalue / 10); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
@@ -332,7 +331,7 @@ namespace seldaLor
 			this.SendCmd(c);
 		}
 
-		public void SetHoldTimeCommand(ushort pin)
+		public void Lock(ushort pin)
 		{
 			LockCommand c = new LockCommand(); 
             char[] digits = pin.ToString("0000").ToCharArray();
@@ -346,88 +345,88 @@ namespace seldaLor
 			this.SendCmd(c);
 		}
 
-		public void SetHoldOn()
+		public void Unlock()
 		{
 			UnlockCommand c= new UnlockCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SetLockedFlag(0);			
 			this.SendCmd(c);
 		}
 
-		public void SetLockPinCommand(ushort statvalue)
+		public void SetDelay(ushort statvalue)
 		{
-			SetDelayCommand c = new SetDelayCommand(); c.SetDelay((int)statvalue); c.zoneNames = new string[] {ZoneName};
+			SetDelayCommand c = new SetDelayCommand(); c.SetDelay(statvalue); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetCountdownCommand(ushort statvalue)
+		public void SetDiff(ushort statvalue)
 		{
-			SetDiffCommand c = new SetDiffCommand(); c.SetDiff((int)statvalue); c.zoneNames = new string[] {ZoneName};
+			SetDiffCommand c = new SetDiffCommand(); c.SetDiff(statvalue); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetPreheatCommand(ushort statvalue)
+		public void SetFloorTemp(ushort statvalue)
 		{
 			FloorSetTempCommand c = new FloorSetTempCommand(); c.SetFloorTemp(statvalue / 10); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetMinTempCommand(ushort statvalue)
+		public void SetPreheatTemp(ushort statvalue)
 		{
 			PreheatSetTempCommand c = new PreheatSetTempCommand(); c.SetPreheatTemp(statvalue / 10); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetLockedOn()
+		public void ReadComfort()
 		{
 			ReadComfortCommand c = new ReadComfortCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void ClearProgramMode()
+		public void SetComfort()
 		{
 			SetComfortCommand c = new SetComfortCommand(); c.ParseJsonValue(null); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetTimeClockOn()
+		public void ReadTimeclock()
 		{
 			ReadTimeclockCommand c = new ReadTimeclockCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void ClearLastMessage()
+		public void SetTimeclock()
 		{
 			SetTimeclockCommand c = new SetTimeclockCommand(); c.ParseJsonValue(null); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetFrostCommand(ushort statvalue)
+		public void SetUserLimit(ushort statvalue)
 		{
-			UserLimitCommand c = new UserLimitCommand(); c.SetUserLimit((int)statvalue); c.zoneNames = new string[] {ZoneName};
+			UserLimitCommand c = new UserLimitCommand(); c.SetUserLimit(statvalue); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetFrostOff()
+		public void ViewRoc()
 		{
 			ViewRocCommand c = new ViewRocCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetThermostatOff()
+		public void TimerOn()
 		{
 			TimerOnCommand c = new TimerOnCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetOfflineCommand(ushort statvalue)
+		public void TimerHoldOn(ushort statvalue)
 		{
-			TimerHoldOnCommand c = new TimerHoldOnCommand(); c.SetTimerHoldOn((int)statvalue); c.zoneNames = new string[] {ZoneName};
+			TimerHoldOnCommand c = new TimerHoldOnCommand(); c.SetTimerHoldOn(statvalue); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetDeviceCommand(ushort statvalue)
+		public void TimerHoldOff(ushort statvalue)
 		{
-			TimerHoldOffCommand c = new TimerHoldOffCommand(); c.SetTimerHoldOff((int)statvalue); c.zoneNames = new string[] {ZoneName};
+			TimerHoldOffCommand c = new TimerHoldOffCommand(); c.SetTimerHoldOff(statvalue); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
@@ -435,8 +434,8 @@ namespace seldaLor
 		{
 			HoldCommand c = new HoldCommand();
             c.SetHoldTemp(temp / 10);
-            c.SetHoldHours((int)hours);
-            c.SetHoldMinutes((int)minutes);
+            c.SetHoldHours(hours);
+            c.SetHoldMinutes(minutes);
             c.zoneNames = new string[] { ZoneName };
 			
 			if (hours == 0 && minutes == 0) {
@@ -449,18 +448,18 @@ namespace seldaLor
 			this.SendCmd(c);
 		}
 
-		public void SetHeatingOff()
+		public void ReadFirmware()
 		{
 			FirmwareCommand c= new FirmwareCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
-		public void SetCoolingOn()
+		public void ReadHoursRun()
 		{
 			HoursRunCommand c= new HoursRunCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
-		public void SetCoolingOff()
+		public void ReadTempLog()
 		{
 			TempLogCommand c= new TempLogCommand(); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
@@ -484,7 +483,7 @@ namespace seldaLor
 				} else {
 					tmrSetTemp.Reset (5000);
 				}
-                HubRegistry.FindHub(this.GetStatName()).ResetPollTimer();
+                HubRegistry.FindHub(this.GetHubName()).ResetPollTimer();
 			}
 		}
 		private void SetThermoTemp (object e) {

@@ -1,9 +1,8 @@
-namespace seldaLor {
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
     using System;
     using Crestron.SimplSharp.CrestronSockets;
     using Crestron.SimplSharp;
     using System.Text;
-    using Zenvatix.SimplSharpPro.CrestronHomeBridge;
 
     internal sealed class HubConnection {
         public delegate void ResponseHandler(CommandBase command);

@@ -1,8 +1,7 @@
-namespace seldaLor {
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
     using System.Collections.Generic;
     using Crestron.SimplSharp;
     using Crestron.SimplSharp.CrestronSockets;
-    using Zenvatix.SimplSharpPro.CrestronHomeBridge;
 
     internal static class HubRegistry {
         public static Dictionary<string, RegisteredHub> RegisteredHubs = new Dictionary<string, RegisteredHub>();
@@ -68,8 +67,8 @@ namespace seldaLor {
         public static bool RegisterZone(string hubName, string zoneName) {
             RegisteredHub hub = GetOrCreateRegisteredHub(hubName);
             if (!hub.GetZones().ContainsKey(zoneName)) {
-                Thermostat2 zone = new Thermostat2();
-                zone.SetStatName(hubName);
+                HeatmiserNeoStat zone = new HeatmiserNeoStat();
+                zone.SetHubName(hubName);
                 zone.ZoneName = zoneName;
                 zone.SetRegistered(true);
                 hub.GetZones()[zoneName] = zone;
@@ -79,13 +78,13 @@ namespace seldaLor {
             return true;
         }
 
-        public static bool StoreZone(string hubName, Thermostat2 zone) {
+        public static bool StoreZone(string hubName, HeatmiserNeoStat zone) {
             RegisteredHub hub = GetOrCreateRegisteredHub(hubName);
             hub.GetZones()[zone.ZoneName] = zone;
             return true;
         }
 
-        public static Thermostat2 FindZone(string hubName, string zoneName) {
+        public static HeatmiserNeoStat FindZone(string hubName, string zoneName) {
             RegisteredHub hub;
             RegisteredHubs.TryGetValue(hubName, out hub);
             if (hub != null) {
@@ -161,7 +160,7 @@ namespace seldaLor {
         public HubConnection Connection;
         private int pollInterval;
         private ControllerChangedHandler controllerChanged;
-        private Crestron.SimplSharp.CTimer pollTimer;
+        private CTimer pollTimer;
         private bool polling = false;
         private string hubName;
         private ushort pollSeconds;
@@ -360,7 +359,7 @@ namespace seldaLor {
             } else {
                 pollInterval = 10000;
             }
-            pollTimer = new Crestron.SimplSharp.CTimer(OnPollTimer, null, (long)pollInterval, (long)pollInterval);
+            pollTimer = new CTimer(OnPollTimer, null, (long)pollInterval, (long)pollInterval);
             polling = true;
             SetLastMessage("Poll Started - Interval : " + (pollInterval / 1000) + " seconds");
             SendPoll();
@@ -430,7 +429,7 @@ namespace seldaLor {
             SendIdle();
         }
 
-        public Thermostat2 GetZone(string zoneName) {
+        public HeatmiserNeoStat GetZone(string zoneName) {
             return HubRegistry.FindZone(GetHubName(), zoneName);
         }
 
@@ -461,7 +460,7 @@ namespace seldaLor {
 
     internal sealed class RegisteredHub {
         private HubController controller;
-        private Dictionary<string, Thermostat2> zones = new Dictionary<string, Thermostat2>();
+        private Dictionary<string, HeatmiserNeoStat> zones = new Dictionary<string, HeatmiserNeoStat>();
 
         public RegisteredHub() {
         }
@@ -474,7 +473,7 @@ namespace seldaLor {
             controller = value;
         }
 
-        public Dictionary<string, Thermostat2> GetZones() {
+        public Dictionary<string, HeatmiserNeoStat> GetZones() {
             return zones;
         }
     }

@@ -1,9 +1,8 @@
 using Crestron.SimplSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Zenvatix.SimplSharpPro.CrestronHomeBridge;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
 	internal interface IThermostat
       {ZoneUpdateDelegate OnFeedback{get;set;}

@@ -4,7 +4,7 @@ using Crestron.SimplSharp;
 using Crestron.SimplSharp.Cryptography;
 using System.Text.RegularExpressions;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     internal static class LicenceVerifier
     {

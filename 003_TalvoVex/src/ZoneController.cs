@@ -1,36 +1,34 @@
 using System;
+using Crestron.SimplSharp;
+using Crestron.SimplSharpPro;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
-namespace seldaLor
+namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
-    internal sealed class BridgeLogger : Zenvatix.SimplSharpPro.CrestronHomeBridge.ILogger
+    internal sealed class BridgeLogger : ILogger
     {
         public BridgeLogger()
         {
         }
 
-        public void Log(Zenvatix.SimplSharpPro.CrestronHomeBridge.LogSeverity severity, string message, params object[] args)
+        public void Log(LogSeverity severity, string message, params object[] args)
         {
-            Zenvatix.SimplSharpPro.CrestronHomeBridge.LogSeverity d = severity;
-            if (d == Zenvatix.SimplSharpPro.CrestronHomeBridge.LogSeverity.Notice)
+            if (severity == LogSeverity.Notice)
             {
-                Crestron.SimplSharp.ErrorLog.Notice(message, args);
+                ErrorLog.Notice(message, args);
             }
-            else if (d == Zenvatix.SimplSharpPro.CrestronHomeBridge.LogSeverity.Warning)
+            else if (severity == LogSeverity.Warning)
             {
-                Crestron.SimplSharp.ErrorLog.Warn(message, args);
+                ErrorLog.Warn(message, args);
             }
-            else if (d == Zenvatix.SimplSharpPro.CrestronHomeBridge.LogSeverity.Error)
+            else if (severity == LogSeverity.Error)
             {
-                Crestron.SimplSharp.ErrorLog.Error(message, args);
+                ErrorLog.Error(message, args);
             }
             else
             {
-                object[] objArray = new object[] { "Unhandled Severity: ", null, null, null };
-                objArray[1] = severity;
-                objArray[2] = ": ";
-                objArray[3] = message;
-                string str = string.Concat(objArray);
-                Crestron.SimplSharp.ErrorLog.Error(str, args);
+                ErrorLog.Error("Unhandled Severity: " + severity + ": " + message, args);
             }
         }
     }
@@ -45,7 +43,7 @@ namespace seldaLor
 
         public override string GetJsonPayload()
         {
-            return string.Concat("{\"AWAY_ON\": ", Newtonsoft.Json.JsonConvert.SerializeObject(zoneNames), "}");
+            return string.Concat("{\"AWAY_ON\": ", JsonConvert.SerializeObject(zoneNames), "}");
         }
 
         public override void SetJsonPayload(string json)
@@ -61,17 +59,17 @@ namespace seldaLor
 
     internal sealed class ZoneController
     {
-        private Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel debugLevel;
+        private DebugLevel debugLevel;
         private IHeatingThermostat heatingStat;
         private ICoolingThermostat coolingStat;
-        public Crestron.SimplSharpPro.BACnetHostAnalogInputObject CurrentTempObject;
-        public Crestron.SimplSharpPro.BACnetHostAnalogValueObject HeatSetPointObject;
-        public Crestron.SimplSharpPro.BACnetHostAnalogValueObject ModeObject;
-        public Crestron.SimplSharpPro.BACnetHostAnalogInputObject DemandObject;
-        public Crestron.SimplSharpPro.BACnetHostAnalogValueObject CoolFanSpeedObject;
-        public Crestron.SimplSharpPro.BACnetHostAnalogInputObject FanSpeedObject;
+        public BACnetHostAnalogInputObject CurrentTempObject;
+        public BACnetHostAnalogValueObject HeatSetPointObject;
+        public BACnetHostAnalogValueObject ModeObject;
+        public BACnetHostAnalogInputObject DemandObject;
+        public BACnetHostAnalogValueObject CoolFanSpeedObject;
+        public BACnetHostAnalogInputObject FanSpeedObject;
 
-        private Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode currentMode = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off;
+        private GenericState.OpMode currentMode = GenericState.OpMode.Off;
         private uint heatingZoneId;
         private uint coolingZoneId;
 
@@ -131,29 +129,28 @@ namespace seldaLor
 
         public bool IsStatPresent(ZoneController.StatKind kind)
         {
-            ZoneController.StatKind obj = kind;
-            if (obj == ZoneController.StatKind.Heating)
+            if (kind == ZoneController.StatKind.Heating)
             {
                 return heatingStat != null;
             }
-            if (obj != ZoneController.StatKind.Cooling)
+            if (kind != ZoneController.StatKind.Cooling)
             {
                 return false;
             }
             return coolingStat != null;
         }
 
-        public void SetDebugLevel(string statCode, Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel level)
+        public void SetDebugLevel(string statCode, DebugLevel level)
         {
             if (heatingStat != null && heatingStat.StatCode.ToLower() == statCode)
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Setting Debug for Heating '{0}' to '{1}'", new object[] { this.GetZoneName(), level });
+                CrestronConsole.PrintLine("Setting Debug for Heating '{0}' to '{1}'", new object[] { this.GetZoneName(), level });
                 debugLevel = level;
                 heatingStat.Debug = level;
             }
             if (coolingStat != null && coolingStat.StatCode.ToLower() == statCode)
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Setting Debug for Cooling '{0}' to '{1}'", new object[] { this.GetZoneName(), level });
+                CrestronConsole.PrintLine("Setting Debug for Cooling '{0}' to '{1}'", new object[] { this.GetZoneName(), level });
                 debugLevel = level;
                 coolingStat.Debug = level;
             }
@@ -179,44 +176,44 @@ namespace seldaLor
             coolingZoneId = zoneId;
         }
 
-        public void AttachLegacyStat(Thermostat2 stat)
+        public void AttachLegacyStat(HeatmiserNeoStat stat)
         {
             heatingStat = stat;
-            stat.AddFeedbackHandler(new Thermostat2.LegacyStatFeedbackHandler(this.OnLegacyStatFeedback));
+            stat.AddFeedbackHandler(new HeatmiserNeoStat.LegacyStatFeedbackHandler(this.OnLegacyStatFeedback));
         }
 
-        public void AttachZentiumStat(Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign.ZentiumStat stat)
+        public void AttachZentiumStat(PolarBearDesign.ZentiumStat stat)
         {
             if (stat.ForHeating)
             {
                 heatingStat = stat;
-                heatingStat.OnFeedback += new Zenvatix.SimplSharpPro.CrestronHomeBridge.ZoneUpdateDelegate(this.OnZentiumUpdate);
+                heatingStat.OnFeedback += new ZoneUpdateDelegate(this.OnZentiumUpdate);
             }
             if (stat.ForCooling)
             {
                 coolingStat = stat;
-                coolingStat.OnFeedback += new Zenvatix.SimplSharpPro.CrestronHomeBridge.ZoneUpdateDelegate(this.OnZentiumUpdate);
+                coolingStat.OnFeedback += new ZoneUpdateDelegate(this.OnZentiumUpdate);
             }
         }
 
-        public void AttachCoolMasterStat(Zenvatix.SimplSharpPro.CrestronHomeBridge.CoolMaster.CoolMasterStat stat)
+        public void AttachCoolMasterStat(CoolMaster.CoolMasterStat stat)
         {
             coolingStat = stat;
-            coolingStat.OnFeedback += new Zenvatix.SimplSharpPro.CrestronHomeBridge.ZoneUpdateDelegate(this.OnCoolMasterUpdate);
+            coolingStat.OnFeedback += new ZoneUpdateDelegate(this.OnCoolMasterUpdate);
         }
 
         private uint GetCurrentTemp()
         {
             if (heatingStat != null)
             {
-                if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off)
+                if (currentMode == GenericState.OpMode.Heat || currentMode == GenericState.OpMode.Off)
                 {
                     return (uint)(heatingStat.CurrentTemp * 10);
                 }
             }
             if (coolingStat != null)
             {
-                if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off)
+                if (currentMode == GenericState.OpMode.Cool || currentMode == GenericState.OpMode.Off)
                 {
                     return (uint)(coolingStat.CurrentTemp * 10);
                 }
@@ -224,22 +221,22 @@ namespace seldaLor
             return 0;
         }
 
-        private void OnCoolMasterUpdate(Zenvatix.SimplSharpPro.CrestronHomeBridge.ZoneUpdateInfo info)
+        private void OnCoolMasterUpdate(ZoneUpdateInfo info)
         {
             CurrentTempObject.PresentValue.Value = GetCurrentTemp();
 
-            if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
+            if (currentMode == GenericState.OpMode.Cool)
             {
                 if (info.IsOn.Value == false)
                 {
                     ModeObject.PresentValue.Value = 0;
-                    SetOpMode(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off);
+                    SetOpMode(GenericState.OpMode.Off);
                 }
                 else
                 {
                     HeatSetPointObject.PresentValue.Value = (uint)info.SetPoint.Value;
                     DemandObject.PresentValue.Value = Convert.ToUInt32((info.Demand.Value == true ? 2 : 0));
-                    FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(info.FanSpeed.Value);
+                    FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(info.FanSpeed.Value);
                 }
             }
             else
@@ -247,11 +244,11 @@ namespace seldaLor
                 if (info.IsOn.Value == true)
                 {
                     ModeObject.PresentValue.Value = 2;
-                    SetOpMode(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool);
+                    SetOpMode(GenericState.OpMode.Cool);
 
                     HeatSetPointObject.PresentValue.Value = (uint)info.SetPoint.Value;
                     DemandObject.PresentValue.Value = Convert.ToUInt32((info.Demand.Value == true ? 2 : 0));
-                    FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(info.FanSpeed.Value);
+                    FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(info.FanSpeed.Value);
                 }
             }
         }
@@ -259,77 +256,77 @@ namespace seldaLor
         private void OnLegacyStatFeedback(object sender, EventArgs args)
         {
             FeedbackArgs feedback = sender as FeedbackArgs;
-            string str;
+            string name = feedback.GetName();
 
-            if ((str = feedback.GetName()) != null)
+            if (name != null)
             {
-                if (str == "TEMP")
+                if (name == "TEMP")
                 {
                     CurrentTempObject.PresentValue.Value = this.GetCurrentTemp();
                     return;
                 }
-                else if (str == "SETPOINT")
+                else if (name == "SETPOINT")
                 {
-                    if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                    if ((debugLevel & DebugLevel.Bri) != 0)
                     {
-                        Crestron.SimplSharp.CrestronConsole.PrintLine("Stat: '{0}' assigning BACnet setpoint '{1}'", new object[]
+                        CrestronConsole.PrintLine("Stat: '{0}' assigning BACnet setpoint '{1}'", new object[]
                         {
                             heatingStat.ZoneName,
                             heatingStat.SetPoint
                         });
                     }
-                    if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+                    if (currentMode == GenericState.OpMode.Off || currentMode == GenericState.OpMode.Heat)
                     {
                         HeatSetPointObject.PresentValue.Value = (uint)heatingStat.SetPoint;
                     }
                     return;
                 }
-                else if (str == "FROST")
+                else if (name == "FROST")
                 {
-                    if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+                    if (currentMode == GenericState.OpMode.Off || currentMode == GenericState.OpMode.Heat)
                     {
-                        currentMode = ((((Thermostat2)heatingStat).GetFrostFlag() == 1) ? Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off : Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat);
+                        currentMode = ((((HeatmiserNeoStat)heatingStat).GetFrostFlag() == 1) ? GenericState.OpMode.Off : GenericState.OpMode.Heat);
                         ModeObject.PresentValue.Value = Convert.ToUInt32(currentMode);
                     }
-                    else if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool && ((Thermostat2)heatingStat).GetFrostFlag() == 0)
+                    else if (currentMode == GenericState.OpMode.Cool && ((HeatmiserNeoStat)heatingStat).GetFrostFlag() == 0)
                     {
                         ModeObject.PresentValue.Value = 1;
-                        SetOpMode(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat);
+                        SetOpMode(GenericState.OpMode.Heat);
                     }
                     return;
                 }
-                else if (str != "HEATING" && str != "COOLING")
+                else if (name != "HEATING" && name != "COOLING")
                 {
                     return;
                 }
-                ushort num = 0;
-                if (((Thermostat2)heatingStat).GetHeatingFlag() > 0)
+                ushort demand = 0;
+                if (((HeatmiserNeoStat)heatingStat).GetHeatingFlag() > 0)
                 {
-                    num = 1;
+                    demand = 1;
                 }
-                else if (((Thermostat2)heatingStat).GetCoolingFlag() > 0)
+                else if (((HeatmiserNeoStat)heatingStat).GetCoolingFlag() > 0)
                 {
-                    num = 2;
+                    demand = 2;
                 }
-                if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+                if (currentMode == GenericState.OpMode.Off || currentMode == GenericState.OpMode.Heat)
                 {
-                    DemandObject.PresentValue.Value = Convert.ToUInt32(num);
+                    DemandObject.PresentValue.Value = Convert.ToUInt32(demand);
                     return;
                 }
             }
         }
 
-        private void OnZentiumUpdate(Zenvatix.SimplSharpPro.CrestronHomeBridge.ZoneUpdateInfo info)
+        private void OnZentiumUpdate(ZoneUpdateInfo info)
         {
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+            if ((debugLevel & DebugLevel.Bri) != 0)
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Zentium Update: '{0}' ", new object[] { this.GetZoneName() });
+                CrestronConsole.PrintLine("Zentium Update: '{0}' ", new object[] { this.GetZoneName() });
             }
             if (info.OpMode.HasValue)
             {
-                if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                if ((debugLevel & DebugLevel.Bri) != 0)
                 {
-                    Crestron.SimplSharp.CrestronConsole.PrintLine(" -- Mode  : '{0}' ", new object[] { info.OpMode.Value });
+                    CrestronConsole.PrintLine(" -- Mode  : '{0}' ", new object[] { info.OpMode.Value });
                 }
                 currentMode = info.OpMode.Value;
                 ModeObject.PresentValue.Value = Convert.ToUInt32(currentMode);
@@ -338,69 +335,69 @@ namespace seldaLor
 
             if (info.Demand.HasValue)
             {
-                if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                if ((debugLevel & DebugLevel.Bri) != 0)
                 {
-                    Crestron.SimplSharp.CrestronConsole.PrintLine(" -- Demand: '{0}' ", new object[] { info.Demand });
+                    CrestronConsole.PrintLine(" -- Demand: '{0}' ", new object[] { info.Demand });
                 }
 
-                ushort num = 0;
+                ushort demand = 0;
                 if (info.Demand.Value == true)
                 {
                     switch (currentMode)
                     {
-                        case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off:
+                        case GenericState.OpMode.Off:
                             break;
-                        case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Auto:
-                            var stat = (Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign.ZentiumStat)heatingStat;
-                            if (stat.Demand == Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign.ZentiumBusClient.ZentiumDemand.Heating)
+                        case GenericState.OpMode.Auto:
+                            var stat = (PolarBearDesign.ZentiumStat)heatingStat;
+                            if (stat.Demand == PolarBearDesign.ZentiumBusClient.ZentiumDemand.Heating)
                             {
-                                num = 1;
+                                demand = 1;
                             }
-                            else if (stat.Demand == Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign.ZentiumBusClient.ZentiumDemand.Cooling)
+                            else if (stat.Demand == PolarBearDesign.ZentiumBusClient.ZentiumDemand.Cooling)
                             {
-                                num = 2;
+                                demand = 2;
                             }
                             break;
-                        case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat:
-                            num = 1;
+                        case GenericState.OpMode.Heat:
+                            demand = 1;
                             break;
-                        case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool:
-                            num = 2;
+                        case GenericState.OpMode.Cool:
+                            demand = 2;
                             break;
                     }
                 }
-                DemandObject.PresentValue.Value = Convert.ToUInt32(num);
+                DemandObject.PresentValue.Value = Convert.ToUInt32(demand);
             }
 
             if (info.FanSpeed.HasValue)
             {
-                if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                if ((debugLevel & DebugLevel.Bri) != 0)
                 {
-                    Crestron.SimplSharp.CrestronConsole.PrintLine(" -- Fan Sp: '{0}' ", new object[] { info.FanSpeed });
+                    CrestronConsole.PrintLine(" -- Fan Sp: '{0}' ", new object[] { info.FanSpeed });
                 }
-                FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(info.FanSpeed.Value);
+                FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(info.FanSpeed.Value);
             }
 
             if (info.CurrentTemp.HasValue)
             {
-                if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                if ((debugLevel & DebugLevel.Bri) != 0)
                 {
-                    Crestron.SimplSharp.CrestronConsole.PrintLine(" -- Temp  : '{0}' ", new object[] { info.CurrentTemp });
+                    CrestronConsole.PrintLine(" -- Temp  : '{0}' ", new object[] { info.CurrentTemp });
                 }
                 CurrentTempObject.PresentValue.Value = GetCurrentTemp();
             }
 
             if (info.SetPoint.HasValue)
             {
-                if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                if ((debugLevel & DebugLevel.Bri) != 0)
                 {
-                    Crestron.SimplSharp.CrestronConsole.PrintLine(" -- Set Pt: '{0}' ", new object[] { info.SetPoint });
+                    CrestronConsole.PrintLine(" -- Set Pt: '{0}' ", new object[] { info.SetPoint });
                 }
-                if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+                if (currentMode == GenericState.OpMode.Off || currentMode == GenericState.OpMode.Heat)
                 {
                     HeatSetPointObject.PresentValue.Value = (uint)heatingStat.SetPoint;
                 }
-                else if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
+                else if (currentMode == GenericState.OpMode.Cool)
                 {
                     HeatSetPointObject.PresentValue.Value = (uint)coolingStat.SetPoint;
                 }
@@ -409,14 +406,14 @@ namespace seldaLor
 
         public void SubscribeHeatingSetPoint()
         {
-            HeatSetPointObject.BACnetObjectChange += new Crestron.SimplSharpPro.BACnetEventHandler(this.OnSetPointChange);
+            HeatSetPointObject.BACnetObjectChange += new BACnetEventHandler(this.OnSetPointChange);
         }
 
-        private void OnSetPointChange(object sender, Crestron.SimplSharpPro.BACnetEventArgs args)
+        private void OnSetPointChange(object sender, BACnetEventArgs args)
         {
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Heating))
+            if ((debugLevel & DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Heating))
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home: Requesting Heating '{0}' Set point to: {1} : {2}, {3}", new object[]
+                CrestronConsole.PrintLine("Crestron Home: Requesting Heating '{0}' Set point to: {1} : {2}, {3}", new object[]
                 {
                     heatingStat.ZoneName,
                     HeatSetPointObject.PresentValue.ValueFeedback * 10,
@@ -424,9 +421,9 @@ namespace seldaLor
                     currentMode
                 });
             }
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Cooling))
+            if ((debugLevel & DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Cooling))
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home: Requesting Cooling '{0}' Set point to: {1} : {2}, {3}", new object[]
+                CrestronConsole.PrintLine("Crestron Home: Requesting Cooling '{0}' Set point to: {1} : {2}, {3}", new object[]
                 {
                     coolingStat.ZoneName,
                     HeatSetPointObject.PresentValue.ValueFeedback * 10,
@@ -438,13 +435,13 @@ namespace seldaLor
             {
                 if (heatingStat != null)
                 {
-                    if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off || currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+                    if (currentMode == GenericState.OpMode.Off || currentMode == GenericState.OpMode.Heat)
                     {
                         if (HeatSetPointObject.PresentValue.ValueFeedback != (ushort)heatingStat.SetPoint && HeatSetPointObject.PresentValue.ValueFeedback > 0)
                         {
-                            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                            if ((debugLevel & DebugLevel.Bri) != 0)
                             {
-                                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home Heating: Setting '{0}' Set point to: {1}", new object[]
+                                CrestronConsole.PrintLine("Crestron Home Heating: Setting '{0}' Set point to: {1}", new object[]
                                 {
                                     heatingStat.ZoneName,
                                     HeatSetPointObject.PresentValue.ValueFeedback
@@ -454,11 +451,11 @@ namespace seldaLor
                         }
                     }
                 }
-                if (coolingStat != null && currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
+                if (coolingStat != null && currentMode == GenericState.OpMode.Cool)
                 {
-                    if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                    if ((debugLevel & DebugLevel.Bri) != 0)
                     {
-                        Crestron.SimplSharp.CrestronConsole.PrintLine("CoolMaster: Bacnet Value '{0}', Ref Set point '{1}'", new object[]
+                        CrestronConsole.PrintLine("CoolMaster: Bacnet Value '{0}', Ref Set point '{1}'", new object[]
                         {
                             HeatSetPointObject.PresentValue.ValueFeedback,
                             coolingStat.SetPoint
@@ -466,9 +463,9 @@ namespace seldaLor
                     }
                     if (HeatSetPointObject.PresentValue.ValueFeedback != (ushort)coolingStat.SetPoint && HeatSetPointObject.PresentValue.ValueFeedback > 0)
                     {
-                        if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                        if ((debugLevel & DebugLevel.Bri) != 0)
                         {
-                            Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home Cooling: Setting '{0}' Set point to: {1}", new object[]
+                            CrestronConsole.PrintLine("Crestron Home Cooling: Setting '{0}' Set point to: {1}", new object[]
                             {
                                 coolingStat.ZoneName,
                                 HeatSetPointObject.PresentValue.ValueFeedback
@@ -476,11 +473,11 @@ namespace seldaLor
                         }
                         coolingStat.SetTemp(HeatSetPointObject.PresentValue.ValueFeedback);
 
-                        if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+                        if ((debugLevel & DebugLevel.Bri) != 0)
                         {
                             if (HeatSetPointObject.PresentValue.ValueFeedback != HeatSetPointObject.PresentValue.Value)
                             {
-                                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home Cooling: '{0}' Set point Fb:'{1}' != Value:'{2}'", new object[]
+                                CrestronConsole.PrintLine("Crestron Home Cooling: '{0}' Set point Fb:'{1}' != Value:'{2}'", new object[]
                                 {
                                     coolingStat.ZoneName,
                                     HeatSetPointObject.PresentValue.ValueFeedback,
@@ -495,23 +492,23 @@ namespace seldaLor
 
         public void SubscribeHeatingMode()
         {
-            ModeObject.BACnetObjectChange += new Crestron.SimplSharpPro.BACnetEventHandler(this.OnModeChange);
+            ModeObject.BACnetObjectChange += new BACnetEventHandler(this.OnModeChange);
         }
 
-        private void OnModeChange(object sender, Crestron.SimplSharpPro.BACnetEventArgs args)
+        private void OnModeChange(object sender, BACnetEventArgs args)
         {
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Heating))
+            if ((debugLevel & DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Heating))
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home: Requesting Heating '{0}' Mode to: {1} : {2}", new object[]
+                CrestronConsole.PrintLine("Crestron Home: Requesting Heating '{0}' Mode to: {1} : {2}", new object[]
                 {
                     heatingStat.ZoneName,
                     (ModeObject.PresentValue.ValueFeedback == 0) ? "Frost" : "Normal",
                     args.EventId
                 });
             }
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Cooling))
+            if ((debugLevel & DebugLevel.Bri) != 0 && this.IsStatPresent(ZoneController.StatKind.Cooling))
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("Crestron Home: Requesting Cooling '{0}' Mode to: {1} : {2}", new object[]
+                CrestronConsole.PrintLine("Crestron Home: Requesting Cooling '{0}' Mode to: {1} : {2}", new object[]
                 {
                     coolingStat.ZoneName,
                     (ModeObject.PresentValue.ValueFeedback == 0) ? "Off" : "On",
@@ -520,20 +517,18 @@ namespace seldaLor
             }
             if (args.EventId == 4)
             {
-                SetOpMode((Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode)Convert.ToInt32(ModeObject.PresentValue.ValueFeedback));
+                SetOpMode((GenericState.OpMode)Convert.ToInt32(ModeObject.PresentValue.ValueFeedback));
             }
         }
 
-        public void SetOpMode(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode mode)
+        public void SetOpMode(GenericState.OpMode mode)
         {
-            if ((debugLevel & Zenvatix.SimplSharpPro.CrestronHomeBridge.DebugLevel.Bri) != 0)
+            if ((debugLevel & DebugLevel.Bri) != 0)
             {
-                Crestron.SimplSharp.CrestronConsole.PrintLine("BACnet mode from: {0} to {1} (may be ignored)", new object[] { currentMode, mode });
+                CrestronConsole.PrintLine("BACnet mode from: {0} to {1} (may be ignored)", new object[] { currentMode, mode });
             }
-            Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode opMode = mode;
-
             #region Off
-            if (opMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off)
+            if (mode == GenericState.OpMode.Off)
             {
                 if (heatingStat != null)
                 {
@@ -543,15 +538,15 @@ namespace seldaLor
                 {
                     coolingStat.Off();
                 }
-                FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeed.Off);
+                FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(GenericState.FanSpeed.Off);
             }
             #endregion
             #region Heat
-            else if (opMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat)
+            else if (mode == GenericState.OpMode.Heat)
             {
                 switch (currentMode)
                 {
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off:
+                    case GenericState.OpMode.Off:
                         {
                             if (heatingStat != null)
                             {
@@ -561,7 +556,7 @@ namespace seldaLor
                             }
                             break;
                         }
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool:
+                    case GenericState.OpMode.Cool:
                         {
                             if (heatingStat != null)
                             {
@@ -573,10 +568,10 @@ namespace seldaLor
                             {
                                 coolingStat.Off();
                             }
-                            FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeed.Off);
+                            FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(GenericState.FanSpeed.Off);
                             break;
                         }
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Auto:
+                    case GenericState.OpMode.Auto:
                         {
                             if (heatingStat != null)
                             {
@@ -588,29 +583,29 @@ namespace seldaLor
                             {
                                 coolingStat.Off();
                             }
-                            FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeed.Off);
+                            FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(GenericState.FanSpeed.Off);
                             break;
                         }
                 }
             }
             #endregion
             #region Cool
-            else if (opMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
+            else if (mode == GenericState.OpMode.Cool)
             {
                 switch (currentMode)
                 {
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Off:
+                    case GenericState.OpMode.Off:
                         {
                             if (coolingStat != null)
                             {
                                 coolingStat.On();
                                 coolingStat.Cool();
                                 coolingStat.SetTemp(HeatSetPointObject.PresentValue.Value);
-                                FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(coolingStat.FanSpeed);
+                                FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(coolingStat.FanSpeed);
                             }
                             break;
                         }
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat:
+                    case GenericState.OpMode.Heat:
                         {
                             if (heatingStat != null && heatingStat != coolingStat)
                             {
@@ -621,11 +616,11 @@ namespace seldaLor
                                 coolingStat.On();
                                 coolingStat.Cool();
                                 coolingStat.SetTemp(HeatSetPointObject.PresentValue.Value);
-                                FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(coolingStat.FanSpeed);
+                                FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(coolingStat.FanSpeed);
                             }
                             break;
                         }
-                    case Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Auto:
+                    case GenericState.OpMode.Auto:
                         {
                             if (heatingStat != null && heatingStat != coolingStat)
                             {
@@ -636,7 +631,7 @@ namespace seldaLor
                                 coolingStat.On();
                                 coolingStat.Cool();
                                 coolingStat.SetTemp(HeatSetPointObject.PresentValue.Value);
-                                FanSpeedObject.PresentValue.Value = Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.FanSpeedToCH(coolingStat.FanSpeed);
+                                FanSpeedObject.PresentValue.Value = GenericState.FanSpeedToCH(coolingStat.FanSpeed);
                             }
                             break;
                         }
@@ -647,58 +642,56 @@ namespace seldaLor
             CurrentTempObject.PresentValue.Value = this.GetCurrentTemp();
         }
 
-        public Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode GetOpMode()
+        public GenericState.OpMode GetOpMode()
         {
             return currentMode;
         }
 
         public bool IsInDemand()
         {
-            if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Heat && heatingStat != null)
+            if (currentMode == GenericState.OpMode.Heat && heatingStat != null)
             {
                 return heatingStat.InDemand;
             }
-            if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool && coolingStat != null)
+            if (currentMode == GenericState.OpMode.Cool && coolingStat != null)
             {
                 return coolingStat.InDemand;
             }
-            if (currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Auto)
+            if (currentMode == GenericState.OpMode.Auto)
             {
-                bool flag = false;
-                bool flag2 = false;
+                bool heatingDemand = false;
+                bool coolingDemand = false;
                 if (heatingStat != null)
                 {
-                    flag = heatingStat.InDemand;
+                    heatingDemand = heatingStat.InDemand;
                 }
                 if (coolingStat != null)
                 {
-                    flag2 = coolingStat.InDemand;
+                    coolingDemand = coolingStat.InDemand;
                 }
-                return flag || flag2;
+                return heatingDemand || coolingDemand;
             }
             return false;
         }
 
         public void SubscribeFanSpeed()
         {
-            CoolFanSpeedObject.BACnetObjectChange += new Crestron.SimplSharpPro.BACnetEventHandler(this.OnFanSpeedChange);
+            CoolFanSpeedObject.BACnetObjectChange += new BACnetEventHandler(this.OnFanSpeedChange);
         }
 
-        private void OnFanSpeedChange(object sender, Crestron.SimplSharpPro.BACnetEventArgs args)
+        private void OnFanSpeedChange(object sender, BACnetEventArgs args)
         {
-            if (args.EventId == 4 && coolingStat != null && currentMode == Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.OpMode.Cool)
+            if (args.EventId == 4 && coolingStat != null && currentMode == GenericState.OpMode.Cool)
             {
-                coolingStat.SetFanSpeed(Zenvatix.SimplSharpPro.CrestronHomeBridge.GenericState.CHToFanSpeed(CoolFanSpeedObject.PresentValue.ValueFeedback));
+                coolingStat.SetFanSpeed(GenericState.CHToFanSpeed(CoolFanSpeedObject.PresentValue.ValueFeedback));
             }
         }
 
-        #region Nested type: StatKind
         public enum StatKind
         {
             Heating,
             Cooling
         }
-        #endregion
     }
 
     internal sealed class CoolCommand : CommandBase
@@ -711,7 +704,7 @@ namespace seldaLor
 
         public override string GetJsonPayload()
         {
-            return string.Concat("{\"COOL\": ", Newtonsoft.Json.JsonConvert.SerializeObject(zoneNames), "}");
+            return string.Concat("{\"COOL\": ", JsonConvert.SerializeObject(zoneNames), "}");
         }
 
         public override void SetJsonPayload(string json)
@@ -746,7 +739,7 @@ namespace seldaLor
 
         public override string GetJsonPayload()
         {
-            return string.Concat("{\"COOL_DEFAULT\": [", this.GetDefaultValue(), ",", Newtonsoft.Json.JsonConvert.SerializeObject(zoneNames), "]}");
+            return string.Concat("{\"COOL_DEFAULT\": [", this.GetDefaultValue(), ",", JsonConvert.SerializeObject(zoneNames), "]}");
         }
 
         public override void SetJsonPayload(string json)
@@ -781,7 +774,7 @@ namespace seldaLor
 
         public override string GetJsonPayload()
         {
-            return string.Concat("{\"SET_COOL_TEMP\": [", this.GetTemperature(), ",", Newtonsoft.Json.JsonConvert.SerializeObject(zoneNames), "]}");
+            return string.Concat("{\"SET_COOL_TEMP\": [", this.GetTemperature(), ",", JsonConvert.SerializeObject(zoneNames), "]}");
         }
 
         public override void SetJsonPayload(string json)
@@ -814,7 +807,7 @@ namespace seldaLor
         {
             try
             {
-                Newtonsoft.Json.Linq.JObject.Parse(json);
+                JObject.Parse(json);
                 return;
             }
             catch (Exception exception)

@@ -1,6 +1,5 @@
 using System;
 using Crestron.SimplSharp;
-using seldaLor;
 using Zenvatix.SimplSharpPro.CrestronHomeBridge.Configuration;
 
 namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.CoolMaster

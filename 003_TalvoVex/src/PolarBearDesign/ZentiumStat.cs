@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
 {
-    public class ZentiumStat : seldaLor.IHeatingThermostat, seldaLor.ICoolingThermostat, seldaLor.IThermostat
+    public class ZentiumStat : IHeatingThermostat, ICoolingThermostat, IThermostat
     {
         #region Fields
 
