@@ -17,7 +17,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             return _ComfortLevels;
         }
 
-        public new void ParseJsonValue(string value)
+        public void SetComfortLevels(string value)
         {
             _ComfortLevels = value;
         }

@@ -17,7 +17,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             return _Timeclock;
         }
 
-        public new void ParseJsonValue(string value)
+        public void SetTimeclock(string value)
         {
             _Timeclock = value;
         }

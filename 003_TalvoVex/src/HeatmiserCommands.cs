@@ -31,16 +31,16 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
 
    internal sealed class FloorSetTempCommand : CommandBase
-      {private int fta;
+      {private int floorTemp;
       public string Response;
 
       public int GetFloorTemp()
          {
-         return this.fta;
+         return this.floorTemp;
          }
       public void SetFloorTemp(int a)
          {
-         this.fta = a;
+         this.floorTemp = a;
          }
 
       public FloorSetTempCommand() : base()
@@ -117,16 +117,16 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
 
    internal sealed class FrostSetTempCommand : CommandBase
-      {private int fta;
+      {private int frostTemp;
       public string Response;
 
       public int GetFrostTemp()
          {
-         return this.fta;
+         return this.frostTemp;
          }
       public void SetFrostTemp(int a)
          {
-         this.fta = a;
+         this.frostTemp = a;
          }
 
       public FrostSetTempCommand() : base()
@@ -297,7 +297,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
       {
             var datetimebefore = DateTime.Now;
             StartTime = datetimebefore.ToString("HHmmssddMMyyyy");
-            EndTime = datetimebefore.AddDays((double)GetDays()).ToString("HHmmssddMMyyyy");
+            EndTime = datetimebefore.AddDays(GetDays()).ToString("HHmmssddMMyyyy");
             
             return "{\"HOLIDAY\":[\""+ StartTime + "\",\"" + EndTime + "\"]}";            
       }
@@ -442,11 +442,11 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
                   if (obj.GetHoldTimeHr() == 0 && obj.GetHoldTimeMin() == 0)
                   {
-                     obj.SetHold((ushort)0);
+                     obj.SetHold(0);
                   }
                   else
                   {
-                     obj.SetHold((ushort)1);
+                     obj.SetHold(1);
                   }
                   
                   obj.SetHolidayDays((ushort)a["HOLIDAY_DAYS"].Value<decimal>());
@@ -474,7 +474,6 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                      obj.SetPreheatMin((ushort)Convert.ToInt32(preheat[1]));
                   }
                   obj.SetMinTemperature((ushort)(a["MIN_TEMPERATURE"].Value<decimal>() * 10));
-                  obj.SetMaxTemperature((ushort)(a["MAX_TEMPERATURE"].Value<decimal>() * 10));
                   obj.SetMaxTemperature((ushort)(a["MAX_TEMPERATURE"].Value<decimal>() * 10));
                   obj.SetDeviceType((ushort)a["DEVICE_TYPE"].Value<decimal>());
                   obj.SetSensorType(a["SENSOR_SELECTION"].Value<string>());
@@ -505,13 +504,13 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                {
                   if ((ushort)a["TIMER"].Value<decimal>() == 1)
                   {
-                     objTimer.SetPrimaryState((ushort)1);
-                     objTimer.SetSecondaryState((ushort)0);
+                     objTimer.SetPrimaryState(1);
+                     objTimer.SetSecondaryState(0);
                   }
                   else
                   {
-                     objTimer.SetPrimaryState((ushort)0);
-                     objTimer.SetSecondaryState((ushort)1);
+                     objTimer.SetPrimaryState(0);
+                     objTimer.SetSecondaryState(1);
                   }
                }
             }
@@ -534,43 +533,43 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
       {
       
-      private ushort numSelect1;
-      private ushort numSelect2;
-      private ushort numSelect3;
-      private ushort numLocked;
+      private ushort code1;
+      private ushort code2;
+      private ushort code3;
+      private ushort code4;
       public string Response;
       
       public ushort GetCode1()
          {
-         return this.numSelect1;
+         return this.code1;
          }
       public void SetCode1(ushort a)
          {
-         this.numSelect1 = a;
+         this.code1 = a;
          }
       public ushort GetCode2()
          {
-         return this.numSelect2;
+         return this.code2;
          }
       public void SetCode2(ushort a)
          {
-         this.numSelect2 = a;
+         this.code2 = a;
          }
       public ushort GetCode3()
          {
-         return this.numSelect3;
+         return this.code3;
          }
       public void SetCode3(ushort a)
          {
-         this.numSelect3 = a;
+         this.code3 = a;
          }
       public ushort GetCode4()
       {
-         return this.numLocked;
+         return this.code4;
       }
       public void SetCode4(ushort a)
       {
-         this.numLocked = a;
+         this.code4 = a;
       }
 
 
@@ -649,16 +648,16 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
 
    internal sealed class PreheatSetTempCommand : CommandBase
-      {private int fta;
+      {private int preheatTemp;
       public string Response;
 
       public int GetPreheatTemp()
          {
-         return this.fta;
+         return this.preheatTemp;
          }
       public void SetPreheatTemp(int a)
          {
-         this.fta = a;
+         this.preheatTemp = a;
          }
 
       public PreheatSetTempCommand() : base()

@@ -384,7 +384,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
 		public void SetComfort()
 		{
-			SetComfortCommand c = new SetComfortCommand(); c.ParseJsonValue(null); c.zoneNames = new string[] {ZoneName};
+			SetComfortCommand c = new SetComfortCommand(); c.SetComfortLevels(null); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 
@@ -396,7 +396,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
 		public void SetTimeclock()
 		{
-			SetTimeclockCommand c = new SetTimeclockCommand(); c.ParseJsonValue(null); c.zoneNames = new string[] {ZoneName};
+			SetTimeclockCommand c = new SetTimeclockCommand(); c.SetTimeclock(null); c.zoneNames = new string[] {ZoneName};
 			this.SendCmd(c);
 		}
 

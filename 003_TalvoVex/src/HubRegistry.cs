@@ -359,7 +359,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
             } else {
                 pollInterval = 10000;
             }
-            pollTimer = new CTimer(OnPollTimer, null, (long)pollInterval, (long)pollInterval);
+            pollTimer = new CTimer(OnPollTimer, null, pollInterval, pollInterval);
             polling = true;
             SetLastMessage("Poll Started - Interval : " + (pollInterval / 1000) + " seconds");
             SendPoll();
@@ -407,26 +407,26 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
         /**
          * Get Set Temp history
          */
-        public void SendRefresh() {
+        public void SendStatistics() {
             SendCommand(new StatisticsCommand(this));
         }
 
         /**
          * Cancel current Holiday settings
          */
-        public void SendIdle() {
+        public void SendHolidayCancel() {
             SendCommand(new HolidayCancelCommand());
         }
 
         /**
          * Set current Holiday settings
          */
-        public void SendPollSetting(ushort days) {
+        public void SendHoliday(ushort days) {
             if (days > 0) {
                 SendCommand(new HolidayCommand(days));
                 return;
             }
-            SendIdle();
+            SendHolidayCancel();
         }
 
         public HeatmiserNeoStat GetZone(string zoneName) {
