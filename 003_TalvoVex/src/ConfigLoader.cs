@@ -24,10 +24,9 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             try
             {
                 string json = File.ReadToEnd(path, Encoding.UTF8);
-                var content = json;
                 BridgeConfig config;
 
-                config = JsonConvert.DeserializeObject<BridgeConfig>(content, new JsonSerializerSettings { Converters = new List<JsonConverter> { new StringEnumConverter() } });
+                config = JsonConvert.DeserializeObject<BridgeConfig>(json, new JsonSerializerSettings { Converters = new List<JsonConverter> { new StringEnumConverter() } });
 
                 if (config == null)
                 {

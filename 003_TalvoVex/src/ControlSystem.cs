@@ -17,7 +17,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 {
     public class ControlSystem : CrestronControlSystem
     {
-        private ILogger ultaLogger;
+        private ILogger logger;
         private List<ZoneController> bridgeStats;
         private uint instBase;
         private uint instSpan;
@@ -172,11 +172,11 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
         /// <returns></returns>
         private object LoadSetup(object _)
         {
-            ultaLogger = new BridgeLogger();
+            logger = new BridgeLogger();
 
             string configFileName = "\\NVRAM\\chbconfig.json";
-            ultaLogger.Log(LogSeverity.Notice, "Loading config from: '{0}'", configFileName);
-            BridgeConfig config = ConfigLoader.LoadBridgeConfig(configFileName, ultaLogger);
+            logger.Log(LogSeverity.Notice, "Loading config from: '{0}'", configFileName);
+            BridgeConfig config = ConfigLoader.LoadBridgeConfig(configFileName, logger);
 
             if (config != null)
             {
@@ -198,16 +198,16 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 				}
                 catch (NotSupportedException ex)
                 {
-                    ultaLogger.Log(LogSeverity.Error, "An error occured while registering the BACnet service: {0}", ex.Message);
+                    logger.Log(LogSeverity.Error, "An error occured while registering the BACnet service: {0}", ex.Message);
                 }
 
                 if (ControllerBACnetDevice.Registered)
                 {
-                    ultaLogger.Log(LogSeverity.Notice, "Maximum BACnet Endpoints: {0}", ControllerBACnetDevice.EndpointsLimit);
+                    logger.Log(LogSeverity.Notice, "Maximum BACnet Endpoints: {0}", ControllerBACnetDevice.EndpointsLimit);
                 }
                 else
                 {
-                    ultaLogger.Log(LogSeverity.Warning, "The BACnet service is not registered: {0}", ControllerBACnetDevice.RegistrationFailureReason);
+                    logger.Log(LogSeverity.Warning, "The BACnet service is not registered: {0}", ControllerBACnetDevice.RegistrationFailureReason);
                 }
 
                 if (config.baseId > 0)
@@ -239,17 +239,17 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
                 if (!licenced)
                 {
-                    ultaLogger.Log(LogSeverity.Warning, "Key invalid [{0}] - falling back to trial mode.", zenvatixLicence);
+                    logger.Log(LogSeverity.Warning, "Key invalid [{0}] - falling back to trial mode.", zenvatixLicence);
                     licenceTimer = new CTimer(OnTrialExpired, 3600000);
                 }
                 else
                 {
-                    ultaLogger.Log(LogSeverity.Notice, "Licence verification successful");
+                    logger.Log(LogSeverity.Notice, "Licence verification successful");
                 }
             }
             else
             {
-                ultaLogger.Log(LogSeverity.Error, "The config in invalid.  Please check the documentation.");
+                logger.Log(LogSeverity.Error, "The config in invalid.  Please check the documentation.");
             }
             return null;
         }
@@ -283,22 +283,22 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                                 // Register the Heatmiser stat
                                 if (LinkStatToBACnet(stat, hmZoneStat))
                                 {
-                                    ultaLogger.Log(LogSeverity.Notice, "The Heatmiser zone '{0}' was registered for BACnet", stat.name);
+                                    logger.Log(LogSeverity.Notice, "The Heatmiser zone '{0}' was registered for BACnet", stat.name);
                                 }
                                 else
                                 {
-                                    ultaLogger.Log(LogSeverity.Error, "The Heatmiser zone '{0}' could not be registered for BACnet", stat.name);
+                                    logger.Log(LogSeverity.Error, "The Heatmiser zone '{0}' could not be registered for BACnet", stat.name);
                                 }
                             }
                             else
                             {
-                                ultaLogger.Log(LogSeverity.Error, "The Heatmiser zone '{0}' doesn't have a valid index", stat.name);
+                                logger.Log(LogSeverity.Error, "The Heatmiser zone '{0}' doesn't have a valid index", stat.name);
                             }
                         }
                     }
                     else
                     {
-                        ultaLogger.Log(LogSeverity.Warning, "There are no Heatmiser stats defined in the config for hub '{0}'", hub.ipAddress);
+                        logger.Log(LogSeverity.Warning, "There are no Heatmiser stats defined in the config for hub '{0}'", hub.ipAddress);
                     }
                 }
             }
@@ -311,7 +311,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                 foreach (CoolMasterHub hub in config.cmHubs)
                 {
                     // Start a client for each hub
-                    CoolMasterClient cmHubCl = new CoolMasterClient(hub.ipAddress, hub.port, ultaLogger);
+                    CoolMasterClient cmHubCl = new CoolMasterClient(hub.ipAddress, hub.port, logger);
 
                     if (hub.zones != null && hub.zones.Count > 0)
                     {
@@ -325,23 +325,23 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                                 // Register the CoolMaster stat
                                 if (LinkStatToBACnet(zone, cmZoneStat))
                                 {
-                                    ultaLogger.Log(LogSeverity.Notice, "The CoolMaster zone '{0}' was registered for BACnet", zone.name);
+                                    logger.Log(LogSeverity.Notice, "The CoolMaster zone '{0}' was registered for BACnet", zone.name);
                                 }
                                 else
                                 {
-                                    ultaLogger.Log(LogSeverity.Error, "The CoolMaster zone '{0}' could not be registered for BACnet", zone.name);
+                                    logger.Log(LogSeverity.Error, "The CoolMaster zone '{0}' could not be registered for BACnet", zone.name);
                                 }
                             }
                             else
                             {
-                                ultaLogger.Log(LogSeverity.Error, "The CoolMaster zone '{0}' doesn't have a valid index", zone.name);
+                                logger.Log(LogSeverity.Error, "The CoolMaster zone '{0}' doesn't have a valid index", zone.name);
                             }
 
                         }
                     }
                     else
                     {
-                        ultaLogger.Log(LogSeverity.Warning, "There are no CoolMaster zones defined for interface {0}", hub.ipAddress);
+                        logger.Log(LogSeverity.Warning, "There are no CoolMaster zones defined for interface {0}", hub.ipAddress);
                     }
                 }
             }
@@ -358,9 +358,9 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                     zenBus.ComPortNum = bus.comPort;
                     zenBus.Baud = bus.baud;
 
-                    if (!zenBus.RegisterBus(this, ultaLogger))
+                    if (!zenBus.RegisterBus(this, logger))
                     {
-                        ultaLogger.Log(LogSeverity.Error, "Failed to initialise PBD Zentium RS-485 bus '{0}'", bus.comPort);
+                        logger.Log(LogSeverity.Error, "Failed to initialise PBD Zentium RS-485 bus '{0}'", bus.comPort);
                         return;
                     }
 
@@ -375,17 +375,17 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                             // Register the Zentium stat
                             if (LinkStatToBACnet(stat, zenZoneStat))
                             {
-                                ultaLogger.Log(LogSeverity.Notice, "The Zentium address '{0}' was registered for BACnet", stat.address);
+                                logger.Log(LogSeverity.Notice, "The Zentium address '{0}' was registered for BACnet", stat.address);
                             }
                             else
                             {
-                                ultaLogger.Log(LogSeverity.Error, "The Zentium address '{0}' could not be registered for BACnet", stat.address);
+                                logger.Log(LogSeverity.Error, "The Zentium address '{0}' could not be registered for BACnet", stat.address);
                             }
                         }
                     }
                     else
                     {
-                        ultaLogger.Log(LogSeverity.Warning, "There are no PBD Zentium stats defined in the config for RS-485 bus '{0}'", bus.comPort);
+                        logger.Log(LogSeverity.Warning, "There are no PBD Zentium stats defined in the config for RS-485 bus '{0}'", bus.comPort);
                     }
                 }
             }
@@ -397,7 +397,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
         internal void OnTrialExpired(object userObject)
         {
-            ultaLogger.Log(LogSeverity.Warning, "Trial mode has expired.");
+            logger.Log(LogSeverity.Warning, "Trial mode has expired.");
             licenceTimer = null;
             ControllerBACnetDevice.HostDevice.RemoveAllObjects();
         }
@@ -437,7 +437,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                         new BACnetHostAnalogValueObject(instBase + (instIdx * instSpan) + instBaseMode, name + " Mode", eBACnetUnitType.NoUnits, 1)))
                     {
                         bridgeStat.ModeObject = ControllerBACnetDevice.HostDevice.BACnetAnalogValueObjects[instBase + (instIdx * instSpan) + instBaseMode];
-                        ((BACnetHostAnalogInputObject)bridgeStat.ModeObject).PresentValue.Value = 99;
+                        bridgeStat.ModeObject.PresentValue.Value = 99;
                         bridgeStat.SubscribeHeatingMode();
                     }
                     if (ControllerBACnetDevice.HostDevice.AddObject(
@@ -449,7 +449,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                         new BACnetHostAnalogValueObject(instBase + (instIdx * instSpan) + instBaseFanMode, name + " Fan Mode", eBACnetUnitType.NoUnits, 1)))
                     {
                         bridgeStat.CoolFanSpeedObject = ControllerBACnetDevice.HostDevice.BACnetAnalogValueObjects[instBase + (instIdx * instSpan) + instBaseFanMode];
-                        ((BACnetHostAnalogInputObject)bridgeStat.CoolFanSpeedObject).PresentValue.Value = 99;
+                        bridgeStat.CoolFanSpeedObject.PresentValue.Value = 99;
                         bridgeStat.SubscribeFanSpeed();
                     }
                     if (ControllerBACnetDevice.HostDevice.AddObject(
@@ -460,7 +460,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                 }
                 catch (Exception ex)
                 {
-                    ultaLogger.Log(LogSeverity.Error, "BACNet registration failure: {0}", ex.Message);
+                    logger.Log(LogSeverity.Error, "BACNet registration failure: {0}", ex.Message);
                     return null;
                 }
             }
@@ -696,7 +696,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
                 if (param != null)
                 {
-                    ((BACnetHostAnalogInputObject)param).PresentValue.Value = value;
+                    param.PresentValue.Value = value;
                 }
                 else
                 {

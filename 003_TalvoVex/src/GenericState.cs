@@ -28,27 +28,27 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
 
                 case GenericState.FanSpeed.Auto:
                 {
-                    return (ushort)4;
+                    return 4;
                 }
                 case GenericState.FanSpeed.High:
                 {
-                    return (ushort)3;
+                    return 3;
                 }
                 case GenericState.FanSpeed.Medium:
                 {
-                    return (ushort)2;
+                    return 2;
                 }
                 case GenericState.FanSpeed.Low:
                 {
-                    return (ushort)1;
+                    return 1;
                 }
                 case GenericState.FanSpeed.Off:
                 {
-                    return (ushort)0;
+                    return 0;
                 }
                 default:
                 {
-                    return (ushort)0;
+                    return 0;
                 }
             }
         }

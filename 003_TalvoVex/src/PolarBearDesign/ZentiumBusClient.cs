@@ -169,9 +169,9 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             {
                 _csPolledStats.Enter();
 
-                if (!_polledStats.ContainsKey((ushort)stat.Id))
+                if (!_polledStats.ContainsKey(stat.Id))
                 {
-                    _polledStats.Add((ushort)stat.Id, stat);
+                    _polledStats.Add(stat.Id, stat);
 
                     if (_pollTimer == null)
                         _pollTimer = new CTimer(RequestUpdate, null, 500, 500);
@@ -548,42 +548,42 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
         
         void GetOpMode(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.OpMode, ModbusRTU.BuildModbusPacket(stat.Id, 40010, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.OpMode, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.OpMode, 1, null, true));
         }
         
         void GetFanMode(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.FanMode, ModbusRTU.BuildModbusPacket(stat.Id, 40606, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.FanMode, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.FanMode, 1, null, true));
         }
         
         void GetFanSpeed(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.FanSpeed, ModbusRTU.BuildModbusPacket(stat.Id, 40607, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.FanSpeed, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.FanSpeed, 1, null, true));
         }
         
         void GetSetPoint(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.SetPoint, ModbusRTU.BuildModbusPacket(stat.Id, 40601, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.SetPoint, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.SetPoint, 1, null, true));
         }
         
         void GetCurrentTemp(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.CurrentTemp, ModbusRTU.BuildModbusPacket(stat.Id, 30610, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.CurrentTemp, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.CurrentTemp, 1, null, true));
         }
         
         void GetDemand(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.Demand, ModbusRTU.BuildModbusPacket(stat.Id, 30620, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.Demand, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.Demand, 1, null, true));
         }
         
         void GetDemandHeating(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.DemandHeating, ModbusRTU.BuildModbusPacket(stat.Id, 10601, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.DemandHeating, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.DemandHeating, 1, null, true));
         }
 
         void GetDemandCooling(ZentiumStat stat)
         {
-            SendMessage(stat.Id, RegisterAddress.DemandCooling, ModbusRTU.BuildModbusPacket(stat.Id, 10602, 1, null, true));
+            SendMessage(stat.Id, RegisterAddress.DemandCooling, ModbusRTU.BuildModbusPacket(stat.Id, (int)RegisterAddress.DemandCooling, 1, null, true));
         }
         
         public void SetZoneSetPoint(byte id, double setPoint)
@@ -591,7 +591,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             if ((Debug & DebugLevel.Bus) != 0)
                 CrestronConsole.PrintLine("Zentium SETTING SetPoint: Id# {0} <= {1:0.00}", id, setPoint);
             
-            SendMessage(id, RegisterAddress.SetPoint, ModbusRTU.BuildModbusPacket(id, 40601, 1, new byte[] { (byte)(((int)(setPoint * 10)) >> 8), (byte)((int)(setPoint * 10)) }, true));
+            SendMessage(id, RegisterAddress.SetPoint, ModbusRTU.BuildModbusPacket(id, (int)RegisterAddress.SetPoint, 1, new byte[] { (byte)(((int)(setPoint * 10)) >> 8), (byte)((int)(setPoint * 10)) }, true));
         }
         
         public void SetOpMode(byte id, ZentiumOpMode opMode)
@@ -599,7 +599,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             if ((Debug & DebugLevel.Bus) != 0)
                 CrestronConsole.PrintLine("Zentium SETTING OpMode: Id# {0} <= {1}", id, opMode);
             
-            SendMessage(id, RegisterAddress.OpMode, ModbusRTU.BuildModbusPacket(id, 40010, 1, new byte[] { 0x00, (byte)opMode }, true));
+            SendMessage(id, RegisterAddress.OpMode, ModbusRTU.BuildModbusPacket(id, (int)RegisterAddress.OpMode, 1, new byte[] { 0x00, (byte)opMode }, true));
         }
         
         public void SetFanMode(byte id, ZentiumFanMode fanMode)
@@ -607,7 +607,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             if ((Debug & DebugLevel.Bus) != 0)
                 CrestronConsole.PrintLine("Zentium SETTING FanMode: Id# {0} <= {1}", id, fanMode);
             
-            SendMessage(id, RegisterAddress.FanMode, ModbusRTU.BuildModbusPacket(id, 40606, 1, new byte[] { 0x00, (byte)fanMode }, true));
+            SendMessage(id, RegisterAddress.FanMode, ModbusRTU.BuildModbusPacket(id, (int)RegisterAddress.FanMode, 1, new byte[] { 0x00, (byte)fanMode }, true));
         }
         
         public void SetFanSpeed(byte id, ZentiumFanSpeed fanSpeed)
@@ -615,7 +615,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             if ((Debug & DebugLevel.Bus) != 0)
                 CrestronConsole.PrintLine("Zentium SETTING FanSpeed: Id# {0} <= {1}", id, fanSpeed);
             
-            SendMessage(id, RegisterAddress.FanSpeed, ModbusRTU.BuildModbusPacket(id, 40607, 1, new byte[] { 0x00, (byte)fanSpeed }, true));
+            SendMessage(id, RegisterAddress.FanSpeed, ModbusRTU.BuildModbusPacket(id, (int)RegisterAddress.FanSpeed, 1, new byte[] { 0x00, (byte)fanSpeed }, true));
         }
         
         #endregion Specials

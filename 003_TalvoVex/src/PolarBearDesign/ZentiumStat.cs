@@ -320,13 +320,13 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
 
             if (feedback.SetPoint != null)
             {
-                SetPoint = (double)feedback.SetPoint.Value;
+                SetPoint = feedback.SetPoint.Value;
                 updatedZoneFeedback.SetPoint = SetPoint;
             }
 
             if (feedback.CurrentTemp != null)
             {
-                CurrentTemp = (double)feedback.CurrentTemp.Value;
+                CurrentTemp = feedback.CurrentTemp.Value;
                 updatedZoneFeedback.CurrentTemp = CurrentTemp;
             }
 
