@@ -361,7 +361,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
                     if (!zenBus.RegisterBus(this, logger))
                     {
                         logger.Log(LogSeverity.Error, "Failed to initialise PBD Zentium RS-485 bus '{0}'", bus.comPort);
-                        return;
+                        continue;
                     }
 
                     if (bus.stats != null && bus.stats.Count > 0)
@@ -685,10 +685,9 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
         {
             string cmdU = cmd.ToUpper();
             string[] bits = cmdU.Split(' ');
-            if (bits.Length == 2)
+            uint objectId, value;
+            if (bits.Length == 2 && uint.TryParse(bits[0], out objectId) && uint.TryParse(bits[1], out value))
             {
-                uint objectId = uint.Parse(bits[0]);
-                uint value = uint.Parse(bits[1]);
 
                 CrestronConsole.PrintLine("Setting '{0}' Analog Value to '{1}'", objectId, value);
 

@@ -419,6 +419,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
          catch (Exception ex)
          {
             Response = $"HeatmiserNeo_CmdInfo: Parse Fail - {ex.Message}";
+            return;
          }
             
          try

@@ -67,6 +67,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
             default:
                 status = command.ToString() + ": Socket Connect Error " + connectResult;
                 DebugPrint(status, new object[0]);
+                request.Client.Dispose();
                 return false;
             }
         }
@@ -99,6 +100,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
                 }
             }
             while (received > 0 && !done);
+            DisposeTimer(request);
             if (request.TimedOut) {
                 status = request.Command.ToString() + " : Socket Timeout";
                 DebugPrint(status, new object[0]);

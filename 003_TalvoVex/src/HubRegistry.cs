@@ -368,7 +368,9 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
         public void StopPolling() {
             SetLastMessage("Poll Stopped");
             polling = false;
-            pollTimer.Stop();
+            if (pollTimer != null) {
+                pollTimer.Stop();
+            }
         }
 
         public void ResetPollTimer() {

@@ -126,6 +126,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
                 if (!ComRef.Registered)
                 {
                     log.Log(LogSeverity.Error, "Failed to register COM port for Zentium");
+                    return false;
                 }
                 else
                 {
@@ -158,6 +159,7 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge.PolarBearDesign
             catch (Exception e)
             {
                 log.Log(LogSeverity.Error, "Could not add the COM port for Zentium: {0}", e.Message);
+                return false;
             }
 
             return true;
