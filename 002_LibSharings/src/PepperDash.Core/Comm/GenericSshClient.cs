@@ -51,6 +51,10 @@ namespace PepperDash.Core
             {
                 try
                 {
+                    if (Stream != null)
+                        Stream.Dispose();
+                    if (Client != null)
+                        Client.Dispose();
                     Client = new SshClient(new ConnectionInfo(Host, Port, Username, new PasswordAuthenticationMethod(Username, Password)));
                     Client.Connect();
                     Stream = Client.CreateShellStream("PepperDash", 80, 24, 800, 600, 65534);
@@ -72,6 +76,9 @@ namespace PepperDash.Core
 
         public void Disconnect()
         {
+            if (Stream != null)
+                Stream.Dispose();
+            Stream = null;
             if (Client != null)
                 Client.Dispose();
             Client = null;

@@ -69,11 +69,12 @@ namespace PepperDash.Core.PortalSync
         {
             Debug.ConsoleWithLog(1, "Running portal script");
 
+            int completedCallbackRun = 0;
             Action deviceResponseCompletedCallback = () =>
             {
                 Debug.ConsoleWithLog(1, "PortalScriptResult: Checking for completion.");
 
-                if (Devices.All(d => d.Completed))
+                if (Devices.All(d => d.Completed) && System.Threading.Interlocked.Exchange(ref completedCallbackRun, 1) == 0)
                 {
                     Debug.ConsoleWithLog(1, "PortalScriptResult: ALL DEVICES COMPLETE");
 
