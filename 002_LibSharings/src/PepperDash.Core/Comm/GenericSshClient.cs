@@ -51,10 +51,7 @@ namespace PepperDash.Core
             {
                 try
                 {
-                    if (Stream != null)
-                        Stream.Dispose();
-                    if (Client != null)
-                        Client.Dispose();
+                    ReleaseSession();
                     Client = new SshClient(new ConnectionInfo(Host, Port, Username, new PasswordAuthenticationMethod(Username, Password)));
                     Client.Connect();
                     Stream = Client.CreateShellStream("PepperDash", 80, 24, 800, 600, 65534);
@@ -76,13 +73,18 @@ namespace PepperDash.Core
 
         public void Disconnect()
         {
+            ReleaseSession();
+            ClientStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
+        }
+
+        private void ReleaseSession()
+        {
             if (Stream != null)
                 Stream.Dispose();
             Stream = null;
             if (Client != null)
                 Client.Dispose();
             Client = null;
-            ClientStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
         }
 
         public void SendText(string text)
