@@ -25,9 +25,10 @@ namespace Tests
                 using (var host = new ProcessorHost(Config(gateway.Port)))
                 {
                     host.WaitForValue(1101, 265, 40);
+                    host.WaitForValue(1106, 1);
+                    host.WaitForValue(1201, 230);
                     var objects = host.Objects();
                     Assert.Equal(new uint[] { 24, 2, 2, 1 }, new uint[] { 1102, 1103, 1104, 1106 }.Select(i => objects[i].Item2));
-                    Assert.Equal(230u, objects[1201].Item2);
                     Assert.Contains("  ZoneIdx:02, Type:'cm', Name:'Bedroom', Mode:'Off', Demand:'False'", host.Run("DEVLIST"));
 
                     host.Run("BACWRITE 1202 25");
