@@ -688,7 +688,6 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge
             uint objectId, value;
             if (bits.Length == 2 && uint.TryParse(bits[0], out objectId) && uint.TryParse(bits[1], out value))
             {
-
                 CrestronConsole.PrintLine("Setting '{0}' Analog Value to '{1}'", objectId, value);
 
                 BACnetHostAnalogValueObject param = ControllerBACnetDevice.HostDevice.BACnetAnalogValueObjects[objectId];

@@ -94,7 +94,6 @@ namespace Zenvatix.SimplSharpPro.CrestronHomeBridge {
                 if (received > 0) {
                     response += Encoding.ASCII.GetString(client.IncomingDataBuffer, 0, received);
                     if (IndexOf(request.Client.IncomingDataBuffer, (byte)0, received) >= 0) {
-                        DisposeTimer(request);
                         done = true;
                     }
                 }
